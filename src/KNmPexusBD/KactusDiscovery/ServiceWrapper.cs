@@ -1,0 +1,51 @@
+namespace KactusDiscovery
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Runtime.Serialization;
+    using System.ServiceModel;
+    using System.ServiceModel.Description;
+
+    public class ServiceWrapper<T>
+    {
+        private ChannelFactory<T> g_factory;
+
+        public T Channel { get; private set; }
+
+        // valueA: servidor de aplicaciones, valueB: su puerto.
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            this.g_factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, typeof(T).Name)));
+            SerializadorTiposConocidos.Aplicar(this.g_factory.Endpoint);
+            this.Channel = this.g_factory.CreateChannel();
+        }
+    }
+
+    // Mono no entrega los [ServiceKnownType] de la operacion al serializador:
+    // este comportamiento se los pasa (lo usan el cliente y el servidor).
+    public class SerializadorTiposConocidos : DataContractSerializerOperationBehavior
+    {
+        private OperationDescription g_operacion;
+
+        public SerializadorTiposConocidos(OperationDescription pOperacion) : base(pOperacion)
+        {
+            this.g_operacion = pOperacion;
+        }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        {
+            return new DataContractSerializer(type, name, ns, knownTypes.Concat(this.g_operacion.KnownTypes));
+        }
+
+        public static void Aplicar(ServiceEndpoint pEndpoint)
+        {
+            foreach (var operacion in pEndpoint.Contract.Operations)
+            {
+                operacion.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                operacion.Behaviors.Add(new SerializadorTiposConocidos(operacion));
+            }
+        }
+    }
+}
