@@ -139,8 +139,7 @@ namespace KNmPexusWCF
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            ValidarSesion();
-            var columnas = Consultar("SELECT * FROM " + ProviderName + " LIMIT 0", new object[0])[0];
+            var columnas = (object[])AS_GetParams(ProviderName, ref OwnerData);
             return Consultar("SELECT * FROM " + ProviderName + " WHERE " + columnas[0] + " = ?", new[] { Row }).Skip(1).FirstOrDefault();
         }
 

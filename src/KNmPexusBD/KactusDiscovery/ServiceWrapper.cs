@@ -9,17 +9,15 @@ namespace KactusDiscovery
 
     public class ServiceWrapper<T>
     {
-        private ChannelFactory<T> g_factory;
-
         public T Channel { get; private set; }
 
         // valueA: servidor de aplicaciones, valueB: su puerto.
         public ServiceWrapper(string valueA, string valueB)
         {
-            this.g_factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, typeof(T).Name)));
-            SerializadorTiposConocidos.Aplicar(this.g_factory.Endpoint);
-            this.Channel = this.g_factory.CreateChannel();
+            SerializadorTiposConocidos.Aplicar(factory.Endpoint);
+            this.Channel = factory.CreateChannel();
         }
     }
 
