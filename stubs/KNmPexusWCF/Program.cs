@@ -22,7 +22,7 @@ namespace KNmPexusWCF
         {
             int puerto = args.Length > 0 ? int.Parse(args[0]) : 8523;
             var host = AbrirHost(puerto);
-            Console.WriteLine("KNmPexusWCF escuchando en net.tcp://localhost:" + puerto + "/IKNmPexusWCF");
+            Console.WriteLine("KNmPexusWCF escuchando en " + host.Description.Endpoints[0].Address);
             while (Console.In.ReadLine() != null)
             {
             }
