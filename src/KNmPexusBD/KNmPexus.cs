@@ -265,13 +265,13 @@ namespace KNmPexusBD
             {
                 p_data_out = 0;
                 p_txtError = CommunicationExcep.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException TimeoutExcep)
             {
                 p_data_out = 0;
                 p_txtError = TimeoutExcep.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception Excep)
             {

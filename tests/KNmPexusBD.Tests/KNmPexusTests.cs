@@ -61,6 +61,10 @@ namespace KNmPexusBD.Tests
 
             Assert.Equal(1, this.g_pexus.ProgramLogin(new object[] { "", "clave" }, out datos, out error));
             Assert.Equal("Usuario o clave no validos", error);
+
+            this.g_host.Abort();
+            Assert.Equal(1, this.g_pexus.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]
