@@ -11,7 +11,7 @@ namespace KNmPexusWCF
         public static ServiceHost AbrirHost(int pPuerto)
         {
             var host = new ServiceHost(typeof(ServidorKNmPexus));
-            var endpoint = host.AddServiceEndpoint(typeof(IKNmPexusWCF), new NetTcpBinding(SecurityMode.None),
+            var endpoint = host.AddServiceEndpoint(typeof(IKNmPexusWCF), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + pPuerto + "/IKNmPexusWCF");
             SerializadorTiposConocidos.Aplicar(endpoint);
             host.Open();

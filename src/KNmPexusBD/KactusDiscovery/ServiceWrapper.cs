@@ -14,7 +14,7 @@ namespace KactusDiscovery
         // valueA: servidor de aplicaciones, valueB: su puerto.
         public ServiceWrapper(string valueA, string valueB)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
                 new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, typeof(T).Name)));
             SerializadorTiposConocidos.Aplicar(factory.Endpoint);
             this.Channel = factory.CreateChannel();
