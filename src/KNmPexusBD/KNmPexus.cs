@@ -17,8 +17,8 @@ namespace KNmPexusBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #region AppServers
@@ -228,7 +228,7 @@ namespace KNmPexusBD
         
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             var ret = ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
             if (ret == 1)
             {
@@ -236,11 +236,11 @@ namespace KNmPexusBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            this.com = new ServiceWrapper<ServiceReference.IKNmPexusWCF>(valueA, valueB).Channel;
+            this.g_servidor = pStServidor;
+            this.g_puerto = pStPuerto;
+            this.com = new ServiceWrapper<ServiceReference.IKNmPexusWCF>(pStServidor, pStPuerto).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
