@@ -281,7 +281,7 @@ namespace KNmPexusBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] in_data = !(pDataIN is System.DBNull) ? (object[])pDataIN : (object[])new object[1] { "" };
+            object[] in_data = !(pDataIN is System.DBNull) ? (object[])pDataIN : new object[1] { "" };
 
             try
             {
@@ -388,8 +388,7 @@ namespace KNmPexusBD
             try
             {
                 object[] in_data = (object[])pDataIN;
-                var r = com.GenerarRMT(in_data);
-                return r;
+                return com.GenerarRMT(in_data);
             }
             catch (FaultException mFaultExcep)
             {
